@@ -1,0 +1,110 @@
+using System;
+using System.Net;
+using System.Net.Mail;
+using System.Text;
+using CobraMote.Infrastructure;
+
+namespace CobraMote.Email
+{
+    /// <summary>
+    /// Sends alert mail over SMTP with SSL always on.
+    /// </summary>
+    public class EmailService : IEmailService
+    {
+        /// <summary>
+        ///  Sends an email to a user using the paramaters specified in the EmailRequest.
+        /// </summary>
+        /// <param name="request">Contains parameters which are needed when sending an email.</param>
+        /// <param name="user">The user/rcipient the email is to be sent to.</param>
+        public bool SendEmail(EmailRequest request, CobraMote.Model.EmailUser user, string messageToSend)
+        {
+
+            var client = new SmtpClient
+                             {
+                                 Host = request.Host,
+                                 Port = request.Port,
+                                 EnableSsl = true,
+                                 DeliveryMethod = SmtpDeliveryMethod.Network
+                             };
+
+            if(request.IsAuthorizationRequired)
+            client.Credentials = new NetworkCredential(request.UserName, request.Password);
+
+            var fromAddress = new MailAddress(request.From);
+            var toAddress = new MailAddress(user.EmailAddress);
+
+            var message = new MailMessage(fromAddress, toAddress)
+                              {
+                                  Subject = request.Subject,
+                                  SubjectEncoding = Encoding.UTF8,
+                                  Body = messageToSend,
+                                  BodyEncoding = Encoding.UTF8
+                              };
+            try
+            {
+                client.Send(message);
+                // false means sent.
+                return false;
+            }
+            catch (Exception ex)
+            {
+                new NLogLoggerService().Error("There was an exception sending an email.", ex);
+                return true;
+            }
+
+     }
+
+        /// <summary>
+        /// Sends the message via an SmtpClient to each user in the email user list.
+        /// </summary>
+        /// <param name="messageToSend"></param>
+        public void SendEmailToAllUsers(string messageToSend)
+        {
+            // Settings come from a new EmailRequest with no values assigned here, so host, port,
+            // sender and subject are defaults unless the class sets them.
+            var messageRequestTemplate = new EmailRequest();
+
+            var client = new SmtpClient
+            {
+                Host = messageRequestTemplate.Host,
+                Port = messageRequestTemplate.Port,
+                EnableSsl = true,
+                DeliveryMethod = SmtpDeliveryMethod.Network
+            };
+
+            if (messageRequestTemplate.IsAuthorizationRequired)
+            client.Credentials = new NetworkCredential(messageRequestTemplate.UserName, messageRequestTemplate.Password);
+
+            // Reads the recipient list from the file on every call.
+            IEmailUserRepository emailUserRepository = new EmailUserRepository();
+
+            foreach (var user in emailUserRepository.GetEmailUserList())
+            {
+                // A malformed address throws here, outside the try, and ends the loop for all
+                // remaining users.
+                var fromAddress = new MailAddress(messageRequestTemplate.From);
+                var toAddress = new MailAddress(user.EmailAddress);
+
+                var message = new MailMessage(fromAddress, toAddress)
+                {
+                    Subject = messageRequestTemplate.Subject,
+                    SubjectEncoding = Encoding.UTF8,
+                    Body = messageToSend,
+                    BodyEncoding = Encoding.UTF8
+                };
+                // A failed send is logged and the loop moves on to the next user.
+                try
+                {
+                    client.Send(message);
+                }
+                catch (Exception ex)
+                {
+                    new NLogLoggerService().Error("There was an exception sending an email.", ex);
+                }
+                message.Dispose();
+               
+
+            }
+        }
+    }
+}
