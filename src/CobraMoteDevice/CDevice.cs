@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
+using System.Xml;
 using System.Xml.Linq;
 using CobraMote.AmpControls;
 using CobraMote.CobraNetControls;
@@ -288,7 +289,7 @@ namespace CobraMote.CobraMoteDevice
             GetControl<ParametricControl>("ParametricEQ8").SetControlStatus(statusInfo.ParametricEQ8_Clip);
             GetControl<ShelfControl>("LowShelf").SetControlStatus(statusInfo.LowShelf_Clip);
             GetControl<ShelfControl>("HighShelf").SetControlStatus(statusInfo.HighShelf_Clip);
-            GetControl<DelayControl>("Delay").SetControlStatus(statusInfo.Delay_Clip);
+            GetControl<DelayControl>("Delay").SetControlStatus(statusInfo.Delay_Clip1);
 
             SetManufacturerControlStatus(statusInfo);
         }
@@ -725,9 +726,9 @@ namespace CobraMote.CobraMoteDevice
 
         private static double GetDoubleFrom(XElement element, string name)
         {
-            // Parsing uses the current culture, so the file's decimal separator must match it.
-            // Under a comma-decimal culture, "1.5" reads as 15.
-            return double.Parse(element.Element(name).Value);
+            // Read in the XML number form that GetControlPreset writes, whatever the culture, so
+            // "1.5" and "-INF" read back as written.
+            return XmlConvert.ToDouble(element.Element(name).Value);
         }
 
         private static string GetAttributeStringFrom(XElement element, string name)

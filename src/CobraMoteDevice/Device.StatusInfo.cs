@@ -1,8 +1,7 @@
 namespace CobraMote.CobraMoteDevice
 {
     /// <summary>
-    /// Status fields named after the status-list controls, except Delay_Clip, which corresponds to
-    /// the control named Delay_Clip1.
+    /// Status fields named after the status-list controls, so they are mapped by name.
     /// </summary>
     public class DeviceStatusInfo
     {
@@ -14,7 +13,7 @@ namespace CobraMote.CobraMoteDevice
         public int C3Compressor_Region;
         public int Compressor_Reduction;
         public int Compressor_Region;
-        public int Delay_Clip;
+        public int Delay_Clip1;
         public int DspGain_Clip;
         public int ExitCompressor_Reduction;
         public int ExitCompressor_Region;

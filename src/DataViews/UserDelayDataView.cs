@@ -21,6 +21,7 @@ namespace CobraMote.DataViews
 			}
 
             mInnerDataView = dataView;
+            DisplayName = dataView.DisplayName;
         }
 
         public Visibility InvertedVisibility

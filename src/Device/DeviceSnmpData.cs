@@ -275,13 +275,12 @@ namespace CobraMote.Device
 
             // Requests are sent in batches. The first batch goes at i = 8 with nine OIDs; after
             // that a batch goes every eight, at i = 16, 24 and so on, and a final batch is forced
-            // at i = 193. OIDs after index 193 that do not reach the next multiple of eight are
-            // never requested.
+            // at the last index, so the tail of the list is requested too.
             for (int i = 0; i < oidList.Count; i++)
             {
                 tempOList.Add(oidList[i]);
 
-                if (i % 8 == 0 && i > 0 || i == 193)
+                if (i % 8 == 0 && i > 0 || i == oidList.Count - 1)
                 {
                     var success = snmpService.GetSnmpValues(ipAddress, tempOList, out vResults);
                     // On a failed or short batch the list is not cleared, so those OIDs are

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using CobraMote.CobraNetControls;
-using Disco;
 using System.Collections.ObjectModel;
 using CobraMote.CobraMoteDevice;
 using CobraMote.Model;

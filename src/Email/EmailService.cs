@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Mail;
 using System.Text;
 using CobraMote.Infrastructure;
+using CobraMote.Model;
 
 namespace CobraMote.Email
 {
@@ -60,9 +61,18 @@ namespace CobraMote.Email
         /// <param name="messageToSend"></param>
         public void SendEmailToAllUsers(string messageToSend)
         {
-            // Settings come from a new EmailRequest with no values assigned here, so host, port,
-            // sender and subject are defaults unless the class sets them.
-            var messageRequestTemplate = new EmailRequest();
+            // Host, port, sender, subject and credentials come from the saved e-mail settings.
+            var settings = IoC.Resolve<AbstractGlobalSettings>();
+            var messageRequestTemplate = new EmailRequest
+            {
+                Host = settings.EmailHost,
+                Port = settings.EmailPort,
+                From = settings.EmailFrom,
+                Subject = settings.EmailSubject,
+                UserName = settings.EmailUsername,
+                Password = string.IsNullOrEmpty(settings.EmailPassword) ? string.Empty : new PasswordEncryption().DecryptPassword(settings.EmailPassword),
+                IsAuthorizationRequired = settings.EmailRequiresAuthorization
+            };
 
             var client = new SmtpClient
             {

@@ -21,7 +21,7 @@ namespace CobraMote.Infrastructure
 
         }
 
-        static void BuildContainer()
+        internal static void BuildContainer()
         {
             // All services are registered as single instances created once at startup.
             var resolver = new SimpleDependencyResolver();

@@ -13,8 +13,6 @@ namespace CobraMote.Notification
     {
         public DeviceNotification(string ipAddress)
         {
-            // ShouldNotifyUsers is read once here, so changing it later has no effect on devices
-            // already seen.
             mConfig = IoC.Resolve<INotificationConfiguration>();
 
             IPAddress = ipAddress;
@@ -23,7 +21,6 @@ namespace CobraMote.Notification
             mChannel1Impedence = new ImpedanceNotification(ipAddress, 1);
             mChannel2Impedence = new ImpedanceNotification(ipAddress, 2);
             mChannel3Impedence = new ImpedanceNotification(ipAddress, 3);
-            mNotifyUsers = mConfig.ShouldNotifyUsers;
         }
 
         public string IPAddress { get; private set; }
@@ -38,7 +35,8 @@ namespace CobraMote.Notification
                 return;
             }
 
-            if (!mNotifyUsers)
+            // Read on every sample, so switching alerts on or off applies at once.
+            if (!mConfig.ShouldNotifyUsers)
             {
                 return;
             }
@@ -100,8 +98,6 @@ namespace CobraMote.Notification
         private readonly ImpedanceNotification mChannel2Impedence;
 
         private readonly ImpedanceNotification mChannel3Impedence;
-
-        private readonly bool mNotifyUsers;
 
         private readonly TemperatureNotifcation mTemperatureNotiifcation;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -175,6 +176,9 @@ namespace CobraMote.ViewModels
             LoadManufacturingControls();
             CurrentCoefficients = new ObservableCollection<CoefficientDataView>();
             FirParameters = IoC.Resolve<DeviceConstants>().FirParameters;
+            // A group chosen for the amp is written to the stored groups while the workspace is open.
+            mSelectedDevice.PropertyChanged += OnSelectedDevicePropertyChanged;
+            RequestClose += (sender, e) => mSelectedDevice.PropertyChanged -= OnSelectedDevicePropertyChanged;
         }
 
         #endregion
@@ -260,7 +264,7 @@ namespace CobraMote.ViewModels
                                                     select d)
             {
                 IEnumerable<DspControlMap.Device.Coefficient> devices = from x in device.Coefficients
-                                                                        where x.Mode == DspControlMap.Device.Coefficient.CoefficientMode.Read &&
+                                                                        where x.Mode == DspControlMap.Device.Coefficient.AccessMode.ReadWrite &&
                                                                               x.Name != "minus_one"
                                                                         select x;
 
@@ -399,7 +403,7 @@ namespace CobraMote.ViewModels
 
         private void WriteValuesToDevice(IEnumerable<ICoefficient> values)
         {
-            var session = new SimpleSnmpService();
+            var session = new SnmpService();
 
             // This query is lazy, so no SNMP set is sent here. The writes happen when the ToList
             // below enumerates it, and enumerating it a second time would send every value again.
@@ -552,6 +556,21 @@ namespace CobraMote.ViewModels
         #endregion
 
         #region Private Methods
+
+        /// <summary>
+        /// Rebuilds every group's member list from the devices' GroupID, so the amp's MAC is stored
+        /// under its new group only and the next scan puts the amp there.
+        /// </summary>
+        private void OnSelectedDevicePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "GroupID")
+                return;
+
+            foreach (var group in CurrentGroups)
+            {
+                new GroupViewModel(group).SaveGroup();
+            }
+        }
 
         private void LoadUserControls()
         {

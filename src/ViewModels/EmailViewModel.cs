@@ -247,17 +247,16 @@ namespace CobraMote.ViewModels
         }
 
         /// <summary>
-        /// Returns false when a recipient with the same ID is already listed. The repository add
-        /// has already been called by then, so the caller's duplicate message follows a save
-        /// attempt.
+        /// Returns false when a recipient with the same address is already listed; nothing is
+        /// saved then.
         /// </summary>
         internal bool SaveEmailUser(EmailUser userToSave)
         {
+            if (EmailUsers.Any(storedUser => storedUser.EmailAddress == userToSave.EmailAddress))
+                return false;
+
             var repository = IoC.Resolve<IEmailUserRepository>();
             repository.AddEmailUser(userToSave);
-
-            if (EmailUsers.Any(storedUser => storedUser.ID == userToSave.ID))
-                return false;
 
             EmailUsers.Add(userToSave);
             return true;
@@ -335,6 +334,7 @@ namespace CobraMote.ViewModels
                            Host = Host,
                            Port = Port,
                            From = From,
+                           Subject = Subject,
                            UserName = Username,
                            Password = Password, 
                            IsAuthorizationRequired = AuthorizationRequired

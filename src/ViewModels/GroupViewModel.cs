@@ -23,7 +23,7 @@ namespace CobraMote.ViewModels
         private RelayCommand mLoadSnapshotCommand;
         /// <summary>
         /// These hold the last value pushed to the devices, so only the change is applied. Both
-        /// start at 0 for each new view model.
+        /// start at the group's stored values.
         /// </summary>
         private int mPreviousDelaytime;
         private double mPreviousGain;
@@ -36,6 +36,8 @@ namespace CobraMote.ViewModels
             : base(Guid.NewGuid())
         {
             mGroup = group;
+            mPreviousDelaytime = Convert.ToInt32(group.DelayTime);
+            mPreviousGain = group.Gain;
         }
 
         /// <summary>
@@ -208,8 +210,8 @@ namespace CobraMote.ViewModels
             IEnumerable<CDevice> amps = App.Manager.DeviceCollection.Where(storedGroup => storedGroup.GroupID == mGroup.ID);
 
             // Example: moving from 10 to 15 adds 5 to every member's delay, keeping each amp's own
-            // offset. Right after construction the first change is applied in full, because the
-            // previous value starts at 0.
+            // offset. The previous value starts at the group's stored delay, so the first change
+            // applies only the difference from it.
             int delta = delayTime - mPreviousDelaytime;
             mPreviousDelaytime = delayTime;
             amps.ForEach(device => device.GetControl<AmpControls.DelayControl>("Delay").Delay += delta);

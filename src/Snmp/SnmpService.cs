@@ -8,11 +8,42 @@ namespace CobraMote.Snmp
     using global::Lextm.SharpSnmpLib;
 
     /// <summary>
-    /// Wraps SharpSnmpLib for SNMPv1 on port 161 with a 150 ms timeout. Both methods return true on
+    /// Wraps SharpSnmpLib for SNMPv1 on port 161 with a 150 ms timeout. All methods return true on
     /// failure, not on success.
     /// </summary>
-    public class SimpleSnmpService
+    public class SnmpService
     {
+        public bool SetSnmpIntegerValue(string ipAddress, SnmpSetRequest<int> request)
+        {
+            return SetSnmpIntegerValue(ipAddress, request.Oid, request.Value);
+        }
+
+        /// <summary>
+        /// Sends every value in one SNMP set.
+        /// </summary>
+        public bool SetSnmpIntegerValue(string ipAddress, IList<SnmpSetRequest<int>> requests)
+        {
+            return SetSnmpVariables(ipAddress, requests.Select(r => new Variable(new ObjectIdentifier(ConvertOid(r.Oid)), new Integer32(r.Value))).ToList());
+        }
+
+        public bool SetSnmpStringValue(string ipAddress, SnmpSetRequest<string> request)
+        {
+            return SetSnmpVariables(ipAddress, new List<Variable> { new Variable(new ObjectIdentifier(ConvertOid(request.Oid)), new OctetString(request.Value)) });
+        }
+
+        private static bool SetSnmpVariables(string ipAddress, IList<Variable> variables)
+        {
+            try
+            {
+                Manager.Set(VersionCode.V1, new IPEndPoint(IPAddress.Parse(ipAddress), 161), new OctetString("private"), variables, 150);
+                return false;
+            }
+            catch (SharpOperationException)
+            {
+                return true;
+            }
+        }
+
         public bool SetSnmpIntegerValue(string ipAddress, string oid, int iValue)
         {
             var returnStatus = false;

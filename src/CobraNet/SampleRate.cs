@@ -1,0 +1,8 @@
+namespace CobraMote.CobraNet
+{
+    public enum SampleRate
+    {
+        SampleRate48K,
+        SampleRate96K
+    }
+}

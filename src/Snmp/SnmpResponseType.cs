@@ -1,0 +1,8 @@
+namespace CobraMote.Snmp
+{
+    public enum SnmpResponseType
+    {
+        IntegerValue,
+        StringValue
+    }
+}
