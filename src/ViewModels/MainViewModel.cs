@@ -52,11 +52,6 @@ namespace CobraMote.ViewModels
         public MainViewModel(UserMode userMode, AbstractGlobalSettings settings)
             : base(Guid.NewGuid())
         {
-            if (settings == null)
-            {
-                throw new ArgumentNullException("settings");
-            }
-
             mUserMode = userMode;
             mSettings = settings;
             DisplayName = "CobraMote";

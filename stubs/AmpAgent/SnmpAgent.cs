@@ -67,11 +67,6 @@ namespace AmpAgent
 
             set
             {
-                if (!(value is int) && !(value is string))
-                {
-                    throw new ArgumentException("Only int and string values can be stored.", nameof(value));
-                }
-
                 mTable[oid] = value;
             }
         }
@@ -81,11 +76,6 @@ namespace AmpAgent
         /// </summary>
         public void Start()
         {
-            if (mSocket != null)
-            {
-                throw new InvalidOperationException("The agent is already started.");
-            }
-
             mSocket = new UdpClient(new IPEndPoint(IPAddress.Parse(mIpAddress), 161));
             mThread = new Thread(Serve) { IsBackground = true, Name = "AmpAgent " + mIpAddress };
             mThread.Start();

@@ -34,11 +34,6 @@ namespace Lextm.SharpSnmpLib
 
         private static IList<Variable> Request(byte pduType, VersionCode version, IPEndPoint endpoint, OctetString community, IList<Variable> variables, int timeout)
         {
-            if (endpoint == null || community == null || variables == null)
-            {
-                throw new ArgumentNullException(endpoint == null ? nameof(endpoint) : community == null ? nameof(community) : nameof(variables));
-            }
-
             var request = new SnmpMessage
             {
                 Version = (int)version,

@@ -66,7 +66,7 @@ namespace Lextm.SharpSnmpLib
 
         public OctetString(string text)
         {
-            mRaw = Encoding.UTF8.GetBytes(text ?? throw new ArgumentNullException(nameof(text)));
+            mRaw = Encoding.UTF8.GetBytes(text);
         }
 
         internal OctetString(byte[] raw)
@@ -109,16 +109,6 @@ namespace Lextm.SharpSnmpLib
 
         public ObjectIdentifier(uint[] arcs)
         {
-            if (arcs == null)
-            {
-                throw new ArgumentNullException(nameof(arcs));
-            }
-
-            if (arcs.Length < 2 || arcs[0] > 2 || (arcs[0] < 2 && arcs[1] >= 40))
-            {
-                throw new ArgumentException("An object identifier needs at least two valid arcs.", nameof(arcs));
-            }
-
             mArcs = (uint[])arcs.Clone();
         }
 
@@ -129,17 +119,6 @@ namespace Lextm.SharpSnmpLib
         public override string ToString()
         {
             return string.Concat(mArcs.Select(a => "." + a));
-        }
-
-        public override bool Equals(object obj)
-        {
-            var other = obj as ObjectIdentifier;
-            return other != null && mArcs.SequenceEqual(other.mArcs);
-        }
-
-        public override int GetHashCode()
-        {
-            return mArcs.Aggregate(17, (hash, arc) => unchecked((hash * 31) + (int)arc));
         }
     }
 
@@ -155,8 +134,8 @@ namespace Lextm.SharpSnmpLib
 
         public Variable(ObjectIdentifier id, ISnmpData data)
         {
-            Id = id ?? throw new ArgumentNullException(nameof(id));
-            Data = data ?? throw new ArgumentNullException(nameof(data));
+            Id = id;
+            Data = data;
         }
 
         public ObjectIdentifier Id { get; }
