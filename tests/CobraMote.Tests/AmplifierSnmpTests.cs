@@ -13,11 +13,6 @@ namespace CobraMote.Tests
 {
     public class AmplifierSnmpTests
     {
-        private static string Oid(string controlName)
-        {
-            return IoC.Resolve<DeviceConstants>().GetOidFrom(controlName);
-        }
-
         /// <summary>
         /// Sets the device up as the scan does: global values read from the amplifier, then
         /// StartCommunication.
@@ -46,10 +41,10 @@ namespace CobraMote.Tests
                 device.GetControl<GpioControl>("Monitor").StandbyAll = true;
                 device.GetControl<CobraNetControl>("GlobalCobraNet").Location = "Hall B";
 
-                Assert.Equal((int)(Math.Pow(10, -6 / 20.0) * Math.Pow(2, 29)), amplifier[Oid("DspGain_Gain")]);
-                Assert.Equal(480, amplifier[Oid("Delay_Delay1")]);
-                Assert.Equal(0x70000000, amplifier[Oid("Monitor_Write")]);
-                Assert.Equal("Hall B", amplifier[Oid("Location")]);
+                Assert.Equal((int)(Math.Pow(10, -6 / 20.0) * Math.Pow(2, 29)), amplifier[TestBed.Oid("DspGain_Gain")]);
+                Assert.Equal(480, amplifier[TestBed.Oid("Delay_Delay1")]);
+                Assert.Equal(0x70000000, amplifier[TestBed.Oid("Monitor_Write")]);
+                Assert.Equal("Hall B", amplifier[TestBed.Oid("Location")]);
             }
         }
 
@@ -60,12 +55,12 @@ namespace CobraMote.Tests
             var snmpData = IoC.Resolve<DeviceSnmpData>();
             using (var amplifier = TestBed.StartAmplifier("127.0.0.12", "SP2L"))
             {
-                amplifier[Oid("Location")] = "Stage left";
-                amplifier[Oid("ReceiverBundle")] = 33;
-                amplifier[Oid("Delay_Delay1")] = 480;
-                amplifier[Oid("ParametricEQ8_Gain")] = 1234;
-                amplifier[Oid("Delay_Clip1")] = 1;
-                amplifier[Oid("XlrMeter_Level")] = 77;
+                amplifier[TestBed.Oid("Location")] = "Stage left";
+                amplifier[TestBed.Oid("ReceiverBundle")] = 33;
+                amplifier[TestBed.Oid("Delay_Delay1")] = 480;
+                amplifier[TestBed.Oid("ParametricEQ8_Gain")] = 1234;
+                amplifier[TestBed.Oid("Delay_Clip1")] = 1;
+                amplifier[TestBed.Oid("XlrMeter_Level")] = 77;
 
                 GlobalInfo globalInfo;
                 DeviceDspInfo dspInfo;
@@ -115,9 +110,9 @@ namespace CobraMote.Tests
                 Assert.Equal(3, target.GetControl<RouterControl>("XlrOutput").Output);
                 Assert.Equal(source.GetControl<DelayControl>("Delay").Delay, target.GetControl<DelayControl>("Delay").Delay);
                 Assert.Equal(source.GetControl<ParametricControl>("ParametricEQ8").Gain, target.GetControl<ParametricControl>("ParametricEQ8").Gain, 3);
-                Assert.Equal(3, second[Oid("XlrOutput_Out")]);
-                Assert.Equal(first[Oid("Delay_Delay1")], second[Oid("Delay_Delay1")]);
-                Assert.Equal(first[Oid("ParametricEQ8_Gain")], second[Oid("ParametricEQ8_Gain")]);
+                Assert.Equal(3, second[TestBed.Oid("XlrOutput_Out")]);
+                Assert.Equal(first[TestBed.Oid("Delay_Delay1")], second[TestBed.Oid("Delay_Delay1")]);
+                Assert.Equal(first[TestBed.Oid("ParametricEQ8_Gain")], second[TestBed.Oid("ParametricEQ8_Gain")]);
                 Assert.Equal(DeviceState.Online, target.AmpState);
             }
         }

@@ -16,11 +16,6 @@ namespace CobraMote.Tests
 {
     public class NetworkScanTests
     {
-        private static string Oid(string controlName)
-        {
-            return IoC.Resolve<DeviceConstants>().GetOidFrom(controlName);
-        }
-
         /// <summary>
         /// Lets the dispatcher of this thread run its queued jobs for the given time.
         /// </summary>
@@ -45,7 +40,7 @@ namespace CobraMote.Tests
 
             using (var amplifier = TestBed.StartAmplifier("127.0.0.21"))
             {
-                amplifier[Oid("Delay_Delay1")] = 480;
+                amplifier[TestBed.Oid("Delay_Delay1")] = 480;
                 deviceService.ScanNetwork(UserMode.Installer);
                 deviceService.ScanNetwork(UserMode.Installer);
             }
@@ -88,12 +83,12 @@ namespace CobraMote.Tests
                     TestBed.BuildContainer();
                     var deviceService = IoC.Resolve<IDeviceService>();
                     deviceService.ScanNetwork(UserMode.Installer);
-                    amplifier[Oid("XlrMeter_Level")] = 1 << 30;
+                    amplifier[TestBed.Oid("XlrMeter_Level")] = 1 << 30;
 
                     PushFrames(1500);
 
                     level = Assert.Single(deviceService.DeviceCollection).GetControl<MeterControl>("XlrMeter").Level;
-                    muxWrite = amplifier[Oid("Monitor_Write")];
+                    muxWrite = amplifier[TestBed.Oid("Monitor_Write")];
                 });
                 uiThread.Start();
                 uiThread.Join();

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using AmpAgent;
+using CobraMote.CobraMoteDevice;
 using CobraMote.Infrastructure;
 using Xunit;
 
@@ -28,6 +29,14 @@ namespace CobraMote.Tests
             var agent = new SnmpAgent(ipAddress, model, new[] { Path.Combine(baseDirectory, "ControlMap-22.xml.sdf"), Path.Combine(baseDirectory, "Cobramote22.xml") });
             agent.Start();
             return agent;
+        }
+
+        /// <summary>
+        /// The OID the program's control map gives the control name.
+        /// </summary>
+        public static string Oid(string controlName)
+        {
+            return IoC.Resolve<DeviceConstants>().GetOidFrom(controlName);
         }
     }
 }
