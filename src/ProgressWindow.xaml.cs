@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Threading;
 using CobraMote.CobraNet;
@@ -17,7 +16,6 @@ namespace CobraMote
 
         private readonly IProgressOperation mOperation;
         private bool mIsStarted;
-        private bool mIsComplete;
 
         #endregion
 
@@ -25,11 +23,6 @@ namespace CobraMote
 
         public ProgressWindow(IProgressOperation operation)
         {
-            if (operation == null)
-            {
-                throw new ArgumentNullException("operation");
-            }
-
             InitializeComponent();
 
             mOperation = operation;
@@ -65,7 +58,6 @@ namespace CobraMote
         {
             Dispatcher.BeginInvoke((Action)(() =>
             {
-                mIsComplete = true;
                 ShowProgress();
                 Close();
             }));
@@ -86,22 +78,6 @@ namespace CobraMote
             // The operation still raises Complete, which closes the window.
             CancelButton.IsEnabled = false;
             mOperation.CancelAsync();
-        }
-
-        private void OnClosing(object sender, CancelEventArgs e)
-        {
-            // Closing the window before the operation ends cancels it.
-            if (mIsStarted && !mIsComplete)
-            {
-                mOperation.CancelAsync();
-            }
-        }
-
-        private void OnClosed(object sender, EventArgs e)
-        {
-            mOperation.ProgressChanged -= OnProgressChanged;
-            mOperation.ProgressTotalChanged -= OnProgressChanged;
-            mOperation.Complete -= OnComplete;
         }
 
         #endregion
