@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Threading;
 using CobraMote.CobraNet;
@@ -56,9 +57,12 @@ namespace CobraMote
 
         private void OnComplete(object sender, EventArgs e)
         {
+            var failure = e as AsyncCompletedEventArgs;
             Dispatcher.BeginInvoke((Action)(() =>
             {
                 ShowProgress();
+                if (failure != null && failure.Error != null)
+                    MessageBox.Show(failure.Error.Message);
                 Close();
             }));
         }

@@ -56,7 +56,7 @@ namespace CobraMote.AmpControls
             ScaleFactor = Single.Parse("1");
             SampleRate = Single.Parse("48000") * ScaleFactor;;
             BlockSize = Single.Parse("16") * ScaleFactor;;
-            RampTimeConstant = Single.Parse(".075");
+            RampTimeConstant = Single.Parse(".075", System.Globalization.CultureInfo.InvariantCulture);
             ClipHoldTime = Single.Parse("1");
             MaxOrder = Int32.Parse("4");
             QFactor = 0.707;

@@ -98,10 +98,11 @@ namespace CobraMote.AmpControls
         public Boolean Inverted
         {
             get { return mGain.DoubleValue < 0; }
-            // The value passed in is ignored; every assignment flips the sign of the gain. When
+            // Flips the sign of the gain only when the value differs from the current state. When
             // the gain is 0, flipping it has no effect, so Inverted stays false.
             set
             {
+                if (value == Inverted) return;
                 mGain.DoubleValue = mGain.DoubleValue * -1;
                 UpdateGain();
             }

@@ -56,11 +56,12 @@ namespace CobraMote.AmpControls
             get { return mGain.RawValue == 0; }
             set
             {
+                // Setting the state it already has changes nothing, so the saved gain survives.
+                if (value == Mute) return;
                 if (value)
                 {
                     // The current gain is saved to the device before it is zeroed, so it can be
-                    // restored on unmute. Muting twice would save the zero and lose the earlier
-                    // gain.
+                    // restored on unmute.
                     mMute.DoubleValue = mGain.DoubleValue;
                     UpdateDevice(mMute);
                     mGain.DoubleValue = 0;
@@ -81,8 +82,9 @@ namespace CobraMote.AmpControls
             get { return mGain.DoubleValue < 0; }
             set
             {
-                // Polarity toggles on every assignment, whatever the value passed, and has no
+                // Polarity flips only when the value differs from the current sign, and has no
                 // effect while muted because the gain is 0.
+                if (value == Polarity) return;
                 mGain.DoubleValue = -mGain.DoubleValue;
                 UpdateDevice(mGain);
                 SignalProperty(new[] { "Gain", "Polarity" });

@@ -46,7 +46,7 @@ namespace CobraMote.CobraMoteDevice
 
         private readonly Guid mID;
 
-        private string mMacAddress = "00:00:00:00:00:00";
+        private string mMacAddress = "000000000000";
 
         private DeviceModel mDeviceModel;
 
@@ -145,7 +145,7 @@ namespace CobraMote.CobraMoteDevice
         public override bool Equals(object obj)
         {
             var casted = obj as CDevice;
-            return casted != null && casted.MacAddress == MacAddress;
+            return casted != null && casted.ID == ID;
         }
 
         #endregion // Properties

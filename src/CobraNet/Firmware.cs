@@ -91,14 +91,16 @@ namespace CobraMote.CobraNet
                 Current = (int)results.percent;
                 breakWaitHandle.WaitOne(1, false);
             }
+            breakWaitHandle.Dispose();
         }
 
         /// <summary>
-        /// Raised after normal completion, after a cancel, or after an exception in DoWork.
+        /// Raised after normal completion, after a cancel, or after an exception in DoWork; the
+        /// arguments passed on carry that exception as their Error.
         /// </summary>
         private void WorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            OnComplete(EventArgs.Empty);
+            OnComplete(e);
         }
 
         protected virtual void OnProgressChanged(EventArgs e)

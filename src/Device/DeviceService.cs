@@ -125,15 +125,17 @@ namespace CobraMote.Device
         private void  GenerateAmpData()
         {
             Action backgroundDataJob = GenerateAndPublishAmpData;
+            DispatcherOperation job = null;
             while (true)
             {
                 try
                 {
                     // Polling runs on the dispatcher thread, not on this worker thread, so updates
                     // to DeviceCollection happen on the thread that built the service. This thread
-                    // only queues one job about every TimerInterval, whether or not the previous
-                    // job has finished.
-                    mDispatcher.BeginInvoke(DispatcherPriority.Background, backgroundDataJob);
+                    // queues one job about every TimerInterval, and a new one only once the
+                    // previous job has run.
+                    if (job == null || job.Status == DispatcherOperationStatus.Completed)
+                        job = mDispatcher.BeginInvoke(DispatcherPriority.Background, backgroundDataJob);
                 }
                 catch (Exception exception)
                 {
@@ -288,7 +290,10 @@ namespace CobraMote.Device
 
             // The ping waits at most 50 ms, so a host that is down costs little time on the
             // polling thread.
-            return new Ping().Send(host, 50).Status;
+            using (var ping = new Ping())
+            {
+                return ping.Send(host, 50).Status;
+            }
         }
 
         public void ScanNetwork(UserMode currentUsermode)

@@ -297,9 +297,8 @@ namespace CobraMote.Device
 
                 }
             }
-            // Always reports success; batch failures are only visible as values that were never
-            // published.
-            error = false;
+            // Reports an error when OIDs of a failed or short batch were never read again.
+            error = tempOList.Count > 0;
         }
 
     }

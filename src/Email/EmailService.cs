@@ -19,8 +19,12 @@ namespace CobraMote.Email
         /// <param name="user">The user/rcipient the email is to be sent to.</param>
         public bool SendEmail(EmailRequest request, CobraMote.Model.EmailUser user, string messageToSend)
         {
-
-            var client = new SmtpClient
+            // A missing host or a malformed address fails like a failed send.
+            SmtpClient client = null;
+            MailMessage message = null;
+            try
+            {
+                client = new SmtpClient
                              {
                                  Host = request.Host,
                                  Port = request.Port,
@@ -28,21 +32,19 @@ namespace CobraMote.Email
                                  DeliveryMethod = SmtpDeliveryMethod.Network
                              };
 
-            if(request.IsAuthorizationRequired)
-            client.Credentials = new NetworkCredential(request.UserName, request.Password);
+                if(request.IsAuthorizationRequired)
+                client.Credentials = new NetworkCredential(request.UserName, request.Password);
 
-            var fromAddress = new MailAddress(request.From);
-            var toAddress = new MailAddress(user.EmailAddress);
+                var fromAddress = new MailAddress(request.From);
+                var toAddress = new MailAddress(user.EmailAddress);
 
-            var message = new MailMessage(fromAddress, toAddress)
+                message = new MailMessage(fromAddress, toAddress)
                               {
                                   Subject = request.Subject,
                                   SubjectEncoding = Encoding.UTF8,
                                   Body = messageToSend,
                                   BodyEncoding = Encoding.UTF8
                               };
-            try
-            {
                 client.Send(message);
                 // false means sent.
                 return false;
@@ -51,6 +53,11 @@ namespace CobraMote.Email
             {
                 new NLogLoggerService().Error("There was an exception sending an email.", ex);
                 return true;
+            }
+            finally
+            {
+                if (message != null) message.Dispose();
+                if (client != null) client.Dispose();
             }
 
      }
@@ -74,13 +81,23 @@ namespace CobraMote.Email
                 IsAuthorizationRequired = settings.EmailRequiresAuthorization
             };
 
-            var client = new SmtpClient
+            SmtpClient client;
+            try
             {
-                Host = messageRequestTemplate.Host,
-                Port = messageRequestTemplate.Port,
-                EnableSsl = true,
-                DeliveryMethod = SmtpDeliveryMethod.Network
-            };
+                client = new SmtpClient
+                {
+                    Host = messageRequestTemplate.Host,
+                    Port = messageRequestTemplate.Port,
+                    EnableSsl = true,
+                    DeliveryMethod = SmtpDeliveryMethod.Network
+                };
+            }
+            catch (Exception ex)
+            {
+                // Without a host no mail can go out; this is logged like a failed send.
+                new NLogLoggerService().Error("There was an exception sending an email.", ex);
+                return;
+            }
 
             if (messageRequestTemplate.IsAuthorizationRequired)
             client.Credentials = new NetworkCredential(messageRequestTemplate.UserName, messageRequestTemplate.Password);
@@ -90,31 +107,32 @@ namespace CobraMote.Email
 
             foreach (var user in emailUserRepository.GetEmailUserList())
             {
-                // A malformed address throws here, outside the try, and ends the loop for all
-                // remaining users.
-                var fromAddress = new MailAddress(messageRequestTemplate.From);
-                var toAddress = new MailAddress(user.EmailAddress);
-
-                var message = new MailMessage(fromAddress, toAddress)
-                {
-                    Subject = messageRequestTemplate.Subject,
-                    SubjectEncoding = Encoding.UTF8,
-                    Body = messageToSend,
-                    BodyEncoding = Encoding.UTF8
-                };
-                // A failed send is logged and the loop moves on to the next user.
+                // A malformed address or a failed send is logged and the loop moves on to the
+                // next user.
                 try
                 {
-                    client.Send(message);
+                    var fromAddress = new MailAddress(messageRequestTemplate.From);
+                    var toAddress = new MailAddress(user.EmailAddress);
+
+                    using (var message = new MailMessage(fromAddress, toAddress)
+                    {
+                        Subject = messageRequestTemplate.Subject,
+                        SubjectEncoding = Encoding.UTF8,
+                        Body = messageToSend,
+                        BodyEncoding = Encoding.UTF8
+                    })
+                    {
+                        client.Send(message);
+                    }
                 }
                 catch (Exception ex)
                 {
                     new NLogLoggerService().Error("There was an exception sending an email.", ex);
                 }
-                message.Dispose();
                
 
             }
+            client.Dispose();
         }
     }
 }

@@ -14,6 +14,13 @@ namespace CobraMote.Infrastructure
         private static readonly IDictionary<Type, List<Action<object>>> Subscribers =
             new ConcurrentDictionary<Type, List<Action<object>>>();
 
+        /// <summary>
+        /// The presenter that registered each stored delegate, since the stored delegate wraps the
+        /// handler and its own Target is never the presenter.
+        /// </summary>
+        private static readonly IDictionary<Action<object>, object> Owners =
+            new ConcurrentDictionary<Action<object>, object>();
+
         public static void Publish<T>(T eventToPublish, IPresenter publishedBy)
         {
             List<Action<object>> subscriberList;
@@ -29,7 +36,8 @@ namespace CobraMote.Infrastructure
             {
                 // A subscriber owned by the publishing presenter is skipped, so a presenter does
                 // not receive its own event.
-                if (action.Target != publishedBy)
+                object owner;
+                if (!Owners.TryGetValue(action, out owner) || owner != publishedBy)
                     action(eventToPublish);
             }
         }
@@ -65,6 +73,7 @@ namespace CobraMote.Infrastructure
                 ((IPresenter) action.Target).Disposed += () => Unregister<T>(item);
 
 
+                Owners[item] = action.Target;
                 subscriberList.Add(item);
             }
         }
@@ -77,6 +86,7 @@ namespace CobraMote.Infrastructure
             {
                 if (!Subscribers.TryGetValue(typeof (T), out subscriberList)) return;
                 subscriberList.Remove(action);
+                Owners.Remove(action);
             }
         }
     }

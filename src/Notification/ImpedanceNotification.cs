@@ -69,9 +69,9 @@ namespace CobraMote.Notification
                 return;
             }
 
-            // Any sample other than an open or short re-arms the counter, including the sample
-            // right after a counted one.
-            if (!mCanIncrement)
+            // Only a sample other than an open or short re-arms the counter, so one continuous
+            // fault counts once.
+            if (!mCanIncrement && !(result.Equals("Open") || result.Equals("Short")))
             {
                 mCanIncrement = true;
             }

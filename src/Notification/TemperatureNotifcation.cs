@@ -46,8 +46,9 @@ namespace CobraMote.Notification
             double f = Math.Pow(10.0, scale / 20.0) * 100;
 
             // Hysteresis: one alert per crossing of the threshold, re-armed only when the value
-            // falls back below it.
-            if (f >= mMaxTemperature && !mIsNotified)
+            // falls back below it. Within the minutes after the last alert (or after the device
+            // was first seen) a crossing waits, so it is sent once they have passed.
+            if (f >= mMaxTemperature && !mIsNotified && DateTime.Now > mLastNotification.AddMinutes(mNotificationMinutes))
             {
                 string logMessage = string.Format(
                     "IPAddress = {0}, Input = {1}, New Temp = {2}, Max Temp = {3}",
@@ -73,8 +74,6 @@ namespace CobraMote.Notification
                 return;
             }
 
-            // Suppressed crossings still set mIsNotified, so the next alert needs a drop below the
-            // threshold first.
             if (DateTime.Now <= mLastNotification.AddMinutes(mNotificationMinutes))
             {
                 return;

@@ -238,6 +238,7 @@ namespace CobraMote.ViewModels
                 catch (Exception)
                 {
                     updateError = true;
+                    MessageBox.Show("Error reading the preset file.");
                 }
 
 
@@ -368,7 +369,7 @@ namespace CobraMote.ViewModels
         private static IEnumerable<double> LoadCsvFile(string fileToLoad)
         {
             string[] lines = File.ReadAllLines(fileToLoad);
-            return lines.Select(Convert.ToDouble);
+            return lines.Select(line => Convert.ToDouble(line, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         private void ProcessCsvFile(IEnumerable<double> values)

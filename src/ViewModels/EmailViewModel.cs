@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Net;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Windows;
@@ -265,8 +266,8 @@ namespace CobraMote.ViewModels
         internal void TestUser(EmailUser userToTest)
         {
             var emailService = new EmailService();
-            // The request is built from the saved settings, so the test uses the stored password,
-            // not one typed but not yet saved.
+            // The request is built from the settings as edited, with the password as typed, so
+            // new settings can be tested before they are saved.
             var response = emailService.SendEmail(CreateEmailRequest(), userToTest, "CobraMote Device Alert");
 
             // A true result from SendEmail is treated as failure and shows the error box.
@@ -336,7 +337,7 @@ namespace CobraMote.ViewModels
                            From = From,
                            Subject = Subject,
                            UserName = Username,
-                           Password = Password, 
+                           Password = new NetworkCredential(string.Empty, mPassword).Password,
                            IsAuthorizationRequired = AuthorizationRequired
                        };
         }

@@ -45,6 +45,25 @@ namespace CobraMote.Tests
                 Assert.Equal(480, amplifier[TestBed.Oid("Delay_Delay1")]);
                 Assert.Equal(0x70000000, amplifier[TestBed.Oid("Monitor_Write")]);
                 Assert.Equal("Hall B", amplifier[TestBed.Oid("Location")]);
+
+                // Mute, polarity and inversion set to the state they already have change nothing.
+                var gain = device.GetControl<GainControl>("DspGain");
+                var delay = device.GetControl<DelayControl>("Delay");
+                delay.Gain = -3;
+                gain.Mute = false;
+                gain.Polarity = false;
+                delay.Inverted = false;
+                gain.Mute = true;
+                gain.Mute = true;
+                gain.Mute = false;
+                Assert.Equal(-6, gain.Gain, 6);
+                Assert.False(gain.Polarity);
+                Assert.False(delay.Inverted);
+                Assert.Equal((int)(Math.Pow(10, -6 / 20.0) * Math.Pow(2, 29)), amplifier[TestBed.Oid("DspGain_Gain")]);
+
+                // Typed and untyped equality agree for another object of the same amplifier.
+                var other = new CDevice(UserMode.Installer) { MacAddress = "0011AABB0011" };
+                Assert.Equal(device.Equals(other), device.Equals((object)other));
             }
         }
 
@@ -105,7 +124,8 @@ namespace CobraMote.Tests
                 source.GetControl<ParametricControl>("ParametricEQ8").Gain = 4;
 
                 var preset = new XDocument(new XElement("cobramote_preset", source.GetPreset()));
-                target.LoadPreset(XDocument.Parse(preset.ToString()));
+                // The preset file reads the same whatever the culture of the machine loading it.
+                TestBed.InCulture("de-DE", () => target.LoadPreset(XDocument.Parse(preset.ToString())));
 
                 Assert.Equal(3, target.GetControl<RouterControl>("XlrOutput").Output);
                 Assert.Equal(source.GetControl<DelayControl>("Delay").Delay, target.GetControl<DelayControl>("Delay").Delay);
@@ -134,10 +154,21 @@ namespace CobraMote.Tests
                 }
 
                 IoC.Resolve<IDeviceService>().ReadManufacturerValues("127.0.0.15");
+
+                // The band-pass design runs under a comma-decimal culture too and sends its
+                // coefficients.
+                var lowPass = new BandPassControl("127.0.0.15", "C1LowPass", false);
+                TestBed.InCulture("de-DE", () => lowPass.Frequency = 1000);
+                Assert.NotEqual(0, amplifier[TestBed.Oid("C1LowPass_B1")]);
             }
 
             Assert.True(oids.Count > 194);
             Assert.Equal(Enumerable.Range(1, oids.Count), properties.Select(property => property.RawValue));
+
+            // Nothing answers at this address: the reading reports the error.
+            bool error;
+            IoC.Resolve<DeviceSnmpData>().GetManufacturerData("127.0.0.19", out error);
+            Assert.True(error);
         }
     }
 }

@@ -91,6 +91,11 @@ namespace CobraMote.Tests
             var alerts = IoC.Resolve<INotificationConfiguration>();
             var notifications = new NotificationServiceModel();
             alerts.ShouldNotifyUsers = false;
+            // A recipient typed wrongly, listed first, is skipped; the others still get the alert.
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EmailUsers.xml.sdf"));
+            var recipients = new EmailUserRepository();
+            recipients.AddEmailUser(new EmailUser { UserName = "Typo", EmailAddress = "front desk" });
+            recipients.AddEmailUser(new EmailUser { UserName = "Installer", EmailAddress = "installer@example.org" });
             for (var i = 0; i < 100; i++)
             {
                 notifications.Process(Sample(NotificationType.Clip));

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using AmpAgent;
 using CobraMote.CobraMoteDevice;
 using CobraMote.Infrastructure;
@@ -29,6 +31,23 @@ namespace CobraMote.Tests
             var agent = new SnmpAgent(ipAddress, model, new[] { Path.Combine(baseDirectory, "ControlMap-22.xml.sdf"), Path.Combine(baseDirectory, "Cobramote22.xml") });
             agent.Start();
             return agent;
+        }
+
+        /// <summary>
+        /// Runs the action under the named culture, as on a machine set to it.
+        /// </summary>
+        public static void InCulture(string name, Action action)
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         /// <summary>
