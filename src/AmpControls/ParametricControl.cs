@@ -82,7 +82,7 @@ namespace CobraMote.AmpControls
                 mAmplitude.DoubleValue = CobraNetConversions.ParametricAmplitudeToCobraNet(value, mLocalBandwidth, Gain, SampleRate);
                 // Frequency is written into two properties: the amplitude value also depends on
                 // bandwidth and gain.
-                mBandwidth.DoubleValue = CobraNetConversions.ParametricBandWidthToCobraNet(value, SampleRate);
+                mBandwidth.DoubleValue = CobraNetConversions.ParametricFrequencyToCobraNet(value, SampleRate);
 
                 // Update the device
                 UpdateDevice(GetControlValues());

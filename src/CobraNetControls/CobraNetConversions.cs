@@ -16,7 +16,7 @@ namespace CobraMote.CobraNetControls
         /// 20 + 10*log10(2) + 20*log10(16) is about 20 + 3.01 + 24.08 = 47.09 dB, added to every
         /// meter reading.
         /// </summary>
-        private static readonly double MeterOffset = 20 + (10 * Math.Log10(2)) + (20 * Math.Log10(16));
+        private static readonly double MeterOffset = 20 + (10 * Math.Log10(2)) + (20 * Math.Log10(BlockSize));
 
         /// <summary>
         /// Raw value is a one-pole coefficient in [0, 1). With 48000 Hz the divider is 3000 blocks
@@ -101,7 +101,7 @@ namespace CobraMote.CobraNetControls
         /// </summary>
         public static double DelayFromCobraNet(double cobraNetValue, int sampleRateValue)
         {
-            return (cobraNetValue - 0.5d) / (1d * (sampleRateValue * 0.001));
+            return (cobraNetValue - 0.5d) / (sampleRateValue * 0.001);
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace CobraMote.CobraNetControls
         /// </summary>
         public static double DelayToCobraNet(double delayValue, int sampleRateValue)
         {
-            return (delayValue * (sampleRateValue * 0.001)) * 1d + 0.5d;
+            return (delayValue * (sampleRateValue * 0.001)) + 0.5d;
         }
 
         public static double MeterPeakFromCobraNetValue(double cobraNetValue)
@@ -195,10 +195,9 @@ namespace CobraMote.CobraNetControls
         }
 
         /// <summary>
-        /// Despite the name, this returns cos(omega), the value that
-        /// ParametricAmplitudeFromCobraNet decodes back to Hz.
+        /// Returns cos(omega), the value that ParametricAmplitudeFromCobraNet decodes back to Hz.
         /// </summary>
-        public static double ParametricBandWidthToCobraNet(double frequencyValue, double sampleRateValue)
+        public static double ParametricFrequencyToCobraNet(double frequencyValue, double sampleRateValue)
         {
             return Math.Cos((TwoPi * frequencyValue) / sampleRateValue);
         }
@@ -222,24 +221,24 @@ namespace CobraMote.CobraNetControls
         public static double ShelfFrequencyFromAmplitude(double decibleValue, double cobraNetValue, int sampleRateValue, bool isLowShelf)
         {
             // A raw value of 1 divides by zero.
-            double gainValue = (1 + cobraNetValue) / (1 - cobraNetValue);
+            double tanHalfOmega = (1 + cobraNetValue) / (1 - cobraNetValue);
             double linearGain = Math.Pow(10, decibleValue / 20);
 
             if (linearGain < 1)
             {
                 if (isLowShelf)
                 {
-                    gainValue = gainValue * linearGain;
+                    tanHalfOmega = tanHalfOmega * linearGain;
                 }
                 else
                 {
-                    gainValue = gainValue / linearGain;
+                    tanHalfOmega = tanHalfOmega / linearGain;
                 }
             }
 
-            double tempVal = Math.Atan(gainValue) * 2;
+            double omegaValue = Math.Atan(tanHalfOmega) * 2;
 
-            return Math.Round((tempVal * sampleRateValue) / TwoPi, 0);
+            return Math.Round((omegaValue * sampleRateValue) / TwoPi, 0);
         }
 
         /// <summary>
@@ -248,23 +247,23 @@ namespace CobraMote.CobraNetControls
         /// </summary>
         public static double ShelfFrequencyToAmplitude(double decibleValue, double frequencyValue, int sampleRateValue, bool isLowShelf)
         {
-            double omegaDecible = (TwoPi * frequencyValue) / sampleRateValue;
-            double sqrtValue = Math.Tan(omegaDecible / 2);
+            double omegaValue = (TwoPi * frequencyValue) / sampleRateValue;
+            double tanHalfOmega = Math.Tan(omegaValue / 2);
             double linearGain = Math.Pow(10, decibleValue / 20);
 
             if (linearGain < 1)
             {
                 if (isLowShelf)
                 {
-                    sqrtValue = sqrtValue / linearGain;
+                    tanHalfOmega = tanHalfOmega / linearGain;
                 }
                 else
                 {
-                    sqrtValue = sqrtValue * linearGain;
+                    tanHalfOmega = tanHalfOmega * linearGain;
                 }
             }
 
-            return (sqrtValue - 1) / (sqrtValue + 1);
+            return (tanHalfOmega - 1) / (tanHalfOmega + 1);
         }
 
         public static double SineDecibleFromCobraNetValue(double cobraNetValue)
