@@ -392,10 +392,10 @@ namespace CobraMote.Device
         /// <param name="message">The message to log.</param>
         private static void LogDebug(string message)
         {
-            string unformattedMessage = $@"{DateTime.Now} - {message}";
+            string timestampedMessage = $@"{DateTime.Now} - {message}";
 
             var logger = new NLogLoggerService();
-            logger.Debug(unformattedMessage);
+            logger.Debug(timestampedMessage);
         }
 
         /// <summary>

@@ -67,12 +67,12 @@ namespace CobraMote.Device
             var snmpService = new SnmpService();
             IList<string> oidList = IoC.Resolve<DeviceConstants>().CobraNetGlobalList();
             IList<Variable> vResults;
-            var success = snmpService.GetSnmpValues(ipAddress, oidList, out vResults);
+            var failed = snmpService.GetSnmpValues(ipAddress, oidList, out vResults);
 
-            error = success;
+            error = failed;
             // The flag from GetSnmpValues is true on failure here, so a true value yields null
             // rather than a mapped object.
-            globalInfo = success || vResults.Count != oidList.Count ? null : MapCobraNetGlobalInformation(vResults);
+            globalInfo = failed || vResults.Count != oidList.Count ? null : MapCobraNetGlobalInformation(vResults);
         }
 
 
@@ -86,11 +86,11 @@ namespace CobraMote.Device
             var snmpService = new SnmpService();
             IList<string> oidList = IoC.Resolve<DeviceConstants>().DspInformationList();
             IList<Variable> vResults;
-            var success = snmpService.GetSnmpValues(ipAddress, oidList, out vResults);
+            var failed = snmpService.GetSnmpValues(ipAddress, oidList, out vResults);
 
-            error = success;
+            error = failed;
             // A short reply yields null even when the flag reports success.
-            if (success || vResults.Count != oidList.Count)
+            if (failed || vResults.Count != oidList.Count)
             {
                 dspInfo = null;
             }
@@ -136,10 +136,10 @@ namespace CobraMote.Device
             var snmpService = new SnmpService();
             IList<string> oidList = IoC.Resolve<DeviceConstants>().ParametricEqList();
             IList<Variable> vResults;
-            var success = snmpService.GetSnmpValues(ipAddress, oidList, out vResults);
+            var failed = snmpService.GetSnmpValues(ipAddress, oidList, out vResults);
 
-            error = success;
-            if (success || vResults.Count != oidList.Count)
+            error = failed;
+            if (failed || vResults.Count != oidList.Count)
             {
                 dspInfo = null;
             }
@@ -159,17 +159,17 @@ namespace CobraMote.Device
         private static void AutoMapper<T>(T itemToMap, ConcurrentDictionary<string, SnmpResponse> valueMap)
         {
             Type itemToMapType = itemToMap.GetType();
-            var cNetGlobalInfoFields = itemToMapType.GetFields();
-            foreach (FieldInfo globalField in cNetGlobalInfoFields)
+            var fields = itemToMapType.GetFields();
+            foreach (FieldInfo field in fields)
             {
-                if (valueMap.ContainsKey(globalField.Name))
+                if (valueMap.ContainsKey(field.Name))
                 {
-                    SnmpResponse response = valueMap[globalField.Name];
+                    SnmpResponse response = valueMap[field.Name];
                     if (response.ResponseType == SnmpResponseType.IntegerValue)
-                        globalField.SetValue(itemToMap, response.IntegerValue);
+                        field.SetValue(itemToMap, response.IntegerValue);
 
                     if (response.ResponseType == SnmpResponseType.StringValue)
-                        globalField.SetValue(itemToMap, response.StringValue);
+                        field.SetValue(itemToMap, response.StringValue);
                 }
             }
         }
@@ -202,10 +202,10 @@ namespace CobraMote.Device
             List<string> oidList =
                 IoC.Resolve<DeviceConstants>().StatusInformationList().Where(x => !String.IsNullOrEmpty(x)).ToList();
             IList<Variable> vResults;
-            var success = snmpService.GetSnmpValues(ipAddress, oidList, out vResults);
+            var failed = snmpService.GetSnmpValues(ipAddress, oidList, out vResults);
 
-            error = success;
-            statusInfo = success || vResults.Count != oidList.Count ? null : MapStatusInformation(ipAddress, vResults);
+            error = failed;
+            statusInfo = failed || vResults.Count != oidList.Count ? null : MapStatusInformation(ipAddress, vResults);
         }
 
         /// <summary>
@@ -282,12 +282,12 @@ namespace CobraMote.Device
 
                 if (i % 8 == 0 && i > 0 || i == oidList.Count - 1)
                 {
-                    var success = snmpService.GetSnmpValues(ipAddress, tempOList, out vResults);
+                    var failed = snmpService.GetSnmpValues(ipAddress, tempOList, out vResults);
                     // On a failed or short batch the list is not cleared, so those OIDs are
                     // requested again with the next batch.
-                    if (success || vResults.Count != tempOList.Count) continue;
-                    ConcurrentDictionary<string, SnmpResponse> x = GetValueMap(vResults);
-                    foreach (var pair in x)
+                    if (failed || vResults.Count != tempOList.Count) continue;
+                    ConcurrentDictionary<string, SnmpResponse> valueMap = GetValueMap(vResults);
+                    foreach (var pair in valueMap)
                         PropertyPublisher.Publish(pair.Key, pair.Value.IntegerValue);
 
                     tempOList.Clear();

@@ -116,8 +116,8 @@ namespace CobraMote.Infrastructure
             //------------------------
             // Set up the viewmodel
             //------------------------
-            var c = IoC.Resolve<AbstractGlobalSettings>();
-            var shellViewModel = new MainViewModel(userMode, c);
+            var settings = IoC.Resolve<AbstractGlobalSettings>();
+            var shellViewModel = new MainViewModel(userMode, settings);
 
             // The Close() Lambda
             var mainWindow = new MainWindow();

@@ -53,7 +53,7 @@ namespace CobraMote.Notification
             {
                 mCanIncrement = false;
 
-                var conversationResult = string.Format(
+                var logMessage = string.Format(
                     "IPAddress = {0}, Raw Impedance = {1}, Conversation Result = {2}, Channel {3}, Trip Count = {4}",
                     IPAddress,
                     impedance,
@@ -62,7 +62,7 @@ namespace CobraMote.Notification
                     mCurrentTripCount + 1);
 
                 var logService = new NLogLoggerService();
-                logService.Debug(conversationResult);
+                logService.Debug(logMessage);
 
                 Interlocked.Increment(ref mCurrentTripCount);
                 CheckTripCount(result);

@@ -43,25 +43,25 @@ namespace CobraMote.Notification
             var scale = temperature + mTempScaling;
             // The formula is 10^((raw+scale)/20)*100. For example, a sum of 0 gives 100 and a sum
             // of -6 gives about 50.1.
-            double f = Math.Pow(10.0, scale / 20.0) * 100;
+            double convertedTemperature = Math.Pow(10.0, scale / 20.0) * 100;
 
             // Hysteresis: one alert per crossing of the threshold, re-armed only when the value
             // falls back below it. Within the minutes after the last alert (or after the device
             // was first seen) a crossing waits, so it is sent once they have passed.
-            if (f >= mMaxTemperature && !mIsNotified && DateTime.Now > mLastNotification.AddMinutes(mNotificationMinutes))
+            if (convertedTemperature >= mMaxTemperature && !mIsNotified && DateTime.Now > mLastNotification.AddMinutes(mNotificationMinutes))
             {
                 string logMessage = string.Format(
                     "IPAddress = {0}, Input = {1}, New Temp = {2}, Max Temp = {3}",
                     IPAddress,
                     temperature,
-                    f,
+                    convertedTemperature,
                     mMaxTemperature);
 
                 mLogger.Debug(logMessage);
-                SendNotification(f);
+                SendNotification(convertedTemperature);
                 mIsNotified = true;
             }
-            else if (f < mMaxTemperature && mIsNotified)
+            else if (convertedTemperature < mMaxTemperature && mIsNotified)
             {
                 mIsNotified = false;
             }
