@@ -264,25 +264,25 @@ namespace CobraMote.ViewModels
                                                     where d.DeviceType != "gain_up_24dB_multi_channel" && d.DeviceType != "cn_gpio_control"
                                                     select d)
             {
-                IEnumerable<DspControlMap.Device.Coefficient> devices = from x in device.Coefficients
-                                                                        where x.Mode == DspControlMap.Device.Coefficient.AccessMode.ReadWrite &&
-                                                                              x.Name != "minus_one"
-                                                                        select x;
+                IEnumerable<DspControlMap.Device.Coefficient> coefficients = from x in device.Coefficients
+                                                                             where x.Mode == DspControlMap.Device.Coefficient.AccessMode.ReadWrite &&
+                                                                                   x.Name != "minus_one"
+                                                                             select x;
 
                 // This first page is built only to get PageCount. The loop below rebuilds each
                 // page by index, 30 OIDs per request.
-                var slice = new PagedList<DspControlMap.Device.Coefficient>(devices, 0, 30);
+                var slice = new PagedList<DspControlMap.Device.Coefficient>(coefficients, 0, 30);
                 // One service instance is reused for every page request of this device.
-                var queryVariables = new SnmpService();
+                var snmpService = new SnmpService();
 
                 for (int i = 0; i < slice.PageCount; i++)
                 {
-                    slice = new PagedList<DspControlMap.Device.Coefficient>(devices, i, 30);
+                    slice = new PagedList<DspControlMap.Device.Coefficient>(coefficients, i, 30);
                     var oids = slice.Select(o => o.Oid).ToList();
 
                     IList<Lextm.SharpSnmpLib.Variable> stackedResults;
 
-                    queryVariables.GetSnmpValues(mSelectedDevice.IPAddress, oids, out stackedResults);
+                    snmpService.GetSnmpValues(mSelectedDevice.IPAddress, oids, out stackedResults);
                     ProcessAllResults(stackedResults);
                 }
             }
@@ -533,8 +533,8 @@ namespace CobraMote.ViewModels
             }
             catch (Exception ex)
             {
-                var l = new NLogLoggerService();
-                l.Error("Error loading preset.", ex);
+                var logger = new NLogLoggerService();
+                logger.Error("Error loading preset.", ex);
             }
         }
 

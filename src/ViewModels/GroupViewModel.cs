@@ -160,7 +160,7 @@ namespace CobraMote.ViewModels
                 {
                     // The query is deferred, so it runs only when the snapshot entries are matched
                     // below.
-                    IEnumerable<CDevice> amps = App.Manager.DeviceCollection.Where(storedGroup => storedGroup.GroupID == mGroup.ID);
+                    IEnumerable<CDevice> amps = App.Manager.DeviceCollection.Where(device => device.GroupID == mGroup.ID);
                     XDocument doc = XDocument.Load(openFileDialog.FileName);
                     IEnumerable<XElement> presets =
                         doc.Elements("cobramote_snapshot").Elements("amps").Elements("amp");
@@ -180,7 +180,7 @@ namespace CobraMote.ViewModels
         {
             // Rebuilds the group's MAC address list from the devices now assigned to it before
             // saving.
-            IEnumerable<string> idSet = App.Manager.DeviceCollection.Where(storedGroup => storedGroup.GroupID == mGroup.ID).Select(device => device.MacAddress);
+            IEnumerable<string> idSet = App.Manager.DeviceCollection.Where(device => device.GroupID == mGroup.ID).Select(device => device.MacAddress);
             mGroup.AmpMacAddressSet.Clear();
             mGroup.AmpMacAddressSet.AddRange(idSet);
             var repository = IoC.Resolve<IGroupRepository>();
@@ -198,7 +198,7 @@ namespace CobraMote.ViewModels
 
             if (sfd.ShowDialog() == false)
                 return;
-            IEnumerable<CDevice> amps = App.Manager.DeviceCollection.Where(storedGroup => storedGroup.GroupID == mGroup.ID);
+            IEnumerable<CDevice> amps = App.Manager.DeviceCollection.Where(device => device.GroupID == mGroup.ID);
                 SaveGroupSnapshots(sfd.FileName, amps);
         }
         #endregion
@@ -207,7 +207,7 @@ namespace CobraMote.ViewModels
 
         protected virtual void SetGroupDelay(int delayTime)
         {
-            IEnumerable<CDevice> amps = App.Manager.DeviceCollection.Where(storedGroup => storedGroup.GroupID == mGroup.ID);
+            IEnumerable<CDevice> amps = App.Manager.DeviceCollection.Where(device => device.GroupID == mGroup.ID);
 
             // Example: moving from 10 to 15 adds 5 to every member's delay, keeping each amp's own
             // offset. The previous value starts at the group's stored delay, so the first change
@@ -219,7 +219,7 @@ namespace CobraMote.ViewModels
 
         protected virtual void SetGroupGain(double gain)
         {
-            IEnumerable<CDevice> amps = App.Manager.DeviceCollection.Where(storedGroup => storedGroup.GroupID == mGroup.ID);
+            IEnumerable<CDevice> amps = App.Manager.DeviceCollection.Where(device => device.GroupID == mGroup.ID);
             double delta = gain - mPreviousGain;
             mPreviousGain = gain;
             amps.ForEach(device => device.GetControl<AmpControls.GainControl>("DspGain").Gain += delta);
@@ -227,7 +227,7 @@ namespace CobraMote.ViewModels
 
         protected virtual void SetStandbyAll(bool standby)
         {
-            IEnumerable<CDevice> amps = App.Manager.DeviceCollection.Where(storedGroup => storedGroup.GroupID == mGroup.ID);
+            IEnumerable<CDevice> amps = App.Manager.DeviceCollection.Where(device => device.GroupID == mGroup.ID);
             amps.ForEach(device => device.GetControl<AmpControls.GpioControl>("Monitor").StandbyAll = standby);
         }
 
@@ -250,10 +250,9 @@ namespace CobraMote.ViewModels
 
         private static XElement CreatePreset(XElement infoSection, IEnumerable<XElement> presetValues)
         {
-            var preset = new XElement("cobramote_snapshot",
-                                      infoSection,
-                                      new XElement("amps", presetValues.ToArray()));
-            return preset;
+            return new XElement("cobramote_snapshot",
+                                infoSection,
+                                new XElement("amps", presetValues.ToArray()));
         }
 
         private static void SaveGroupSnapshots(string filename, IEnumerable<CDevice> devices)
