@@ -37,7 +37,7 @@ namespace CobraMote.AmpControls
 
             // Rows are indexed by slope and columns by section number, so slope must stay within
             // 0..8 and the section count within 0..3.
-            double[,] butterworth_modifiers = new double[9, 4] {
+            double[,] bessel_damping_modifiers = new double[9, 4] {
                 {0, 0,				0,				0},
                 {1, 0,				0,				0},
                 {1.7320508076, 0,	0,				0},
@@ -316,9 +316,9 @@ namespace CobraMote.AmpControls
                         }
                         else if (settings.CurveType == 3)
                         {
-                            // The damping for Bessel sections is read from the Butterworth table
+                            // The damping for Bessel sections is read from the Bessel damping table
                             // at the same slope and section.
-                            damping = butterworth_modifiers[slope, coefficient_sets_cnt];
+                            damping = bessel_damping_modifiers[slope, coefficient_sets_cnt];
 
                             if (settings.LowPass == 1)
                             {

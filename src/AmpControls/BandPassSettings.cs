@@ -8,10 +8,10 @@ namespace CobraMote.AmpControls
     /// </summary>
     public class BandPassSettings
     {
-        public BandPassSettings(double freq, double g, bool isHighPass)
+        public BandPassSettings(double freq, double gain, bool isHighPass)
         {
             Frequency = freq;
-            Gain = g;
+            Gain = gain;
             // Stored as an int flag, where 1 means low pass, because the calculation compares it
             // against 1.
             LowPass = isHighPass ? 0 : 1;

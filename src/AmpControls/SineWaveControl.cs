@@ -47,8 +47,7 @@ namespace CobraMote.AmpControls
             get
             {
                 // Uses the sine-specific dB conversion.
-                double decibel = CobraNetConversions.SineDecibleFromCobraNetValue(mGain.DoubleValue);
-                return decibel;
+                return CobraNetConversions.SineDecibleFromCobraNetValue(mGain.DoubleValue);
             }
             set
             {
